@@ -1,0 +1,70 @@
+using System;
+using System.Net;
+using DBServerLibrary;
+using DBServerLibrary.Attributes;
+using DBServerLibrary.Controllers;
+using DBServerLibrary.Server;
+using System.Text;
+using System.Resources;
+
+namespace DBWebsite.Controllers
+{
+    /// <summary>
+    /// this is the controller responsible for generating the html for
+    /// errors returned to the client
+    ///
+    /// it should always say how to get back to a state that works
+    /// </summary>
+    [ErrorController]
+    public class DBWebsiteErrorController : DBWebsiteBaseController, IErrorController
+    {
+        private string error = "";
+
+        public DBWebsiteErrorController()
+        {
+        }
+        public DBWebsiteErrorController(int code)
+        {
+            Initialize(code);
+        }
+        public DBWebsiteErrorController(int code, string reason)
+        {
+            Initialize(code, reason);
+        }
+        public void Initialize(int code)
+        {
+            StringBuilder codeString = new StringBuilder("HTTP");
+            codeString.Append(code);
+
+            ResourceManager localizedError = DBServerLibrary.Error.ResourceManager;
+            string key = codeString.ToString();
+            string explination = localizedError.GetString(key);
+
+            string content = ReadFile("Resources\\web_error.html")
+                                .Replace("{header}", new HeadingRenderer().GetHeading())
+                                .Replace("{menu}", ReadFile("Resources\\menu.html"));
+
+            this.error = string.Format(content, code, explination, "");
+        }
+        public void Initialize(int code, string reason)
+        {
+            StringBuilder codeString = new StringBuilder("HTTP");
+            codeString.Append(code);
+
+            ResourceManager localizedError = DBServerLibrary.Error.ResourceManager;
+            string key = codeString.ToString();
+            string explination = localizedError.GetString(key);
+
+            string content = ReadFile(GetResourcePath("web_error.html"))
+                                .Replace("{header}", new HeadingRenderer().GetHeading())
+                                .Replace("{menu}", ReadFile(GetResourcePath("menu.html")));
+
+            this.error = string.Format(content, code, explination, reason);
+        }
+
+        public Response Error
+        {
+            get { return new Response(error, HttpStatusCode.OK, "text/html"); }
+        }
+    }
+}

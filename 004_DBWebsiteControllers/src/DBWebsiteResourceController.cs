@@ -1,0 +1,43 @@
+using System;
+using System.Net;
+using DBServerLibrary.Attributes;
+using DBServerLibrary.Controllers;
+using DBServerLibrary.Server;
+using System.IO;
+
+namespace DBWebsite.Controllers
+{
+    [ResourceController("res")]
+    public class DBWebsiteResourceController : DBWebsiteBaseController, IResourceController
+    {
+        public DBWebsiteResourceController() { }
+
+        public Response Get(string resource)
+        {
+            resource = resource.Replace('/', '\\');
+
+            string baseDir = Path.GetFullPath(Path.Combine(AssemblyLocation, ResourceLocation));
+            string cwd = Path.GetFullPath(Path.Combine(baseDir, resource));
+
+            if (IsUnderFolder(cwd, baseDir) && File.Exists(cwd))
+            {
+                string content = new ContentType(cwd).Name;
+                FileStream fs = new FileStream(cwd, FileMode.Open, FileAccess.Read);
+
+                return new Response(fs, HttpStatusCode.OK, content);
+            }
+            else
+            {
+                return new Response("File not found", HttpStatusCode.NotFound, "text/html");
+            }
+        }
+
+        private static bool IsUnderFolder(string fullPath, string folder)
+        {
+            string prefix = folder.EndsWith(Path.DirectorySeparatorChar.ToString())
+                ? folder
+                : folder + Path.DirectorySeparatorChar;
+            return fullPath.StartsWith(prefix, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+}
