@@ -6,7 +6,6 @@ using System.Collections.Specialized;
 using DBServerLibrary.Attributes;
 using DBServerLibrary.Server;
 using DBServerLibrary.Content;
-using DBServerLibrary.UIBuilder;
 using DBServerLibrary.Processors;
 using System.Web;
 using DBServerLibrary;

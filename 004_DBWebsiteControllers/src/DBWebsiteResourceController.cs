@@ -4,6 +4,7 @@ using DBServerLibrary.Attributes;
 using DBServerLibrary.Controllers;
 using DBServerLibrary.Server;
 using System.IO;
+using DBServerLibrary.Content;
 
 namespace DBWebsite.Controllers
 {
@@ -14,7 +15,7 @@ namespace DBWebsite.Controllers
 
         public Response Get(string resource)
         {
-            resource = resource.Replace('/', '\\');
+            resource = resource.Replace('/', Path.DirectorySeparatorChar);
 
             string baseDir = Path.GetFullPath(Path.Combine(AssemblyLocation, ResourceLocation));
             string cwd = Path.GetFullPath(Path.Combine(baseDir, resource));

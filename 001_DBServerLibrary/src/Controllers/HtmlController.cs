@@ -31,7 +31,7 @@ namespace DBServerLibrary.Controllers {
         /// </summary>
         protected string ReadFile(string path) {
             var content = "";
-            var fullpath = Path.Combine(AssemblyLocation, path);
+            var fullpath = Path.Combine(AssemblyLocation, path.Replace('\\', Path.DirectorySeparatorChar));
             if (File.Exists(fullpath)) {
                 using (var fs = new FileStream(fullpath, FileMode.Open, FileAccess.Read)) {
                     int len = (int) fs.Length;
@@ -75,7 +75,7 @@ namespace DBServerLibrary.Controllers {
         /// <summary>
         /// True only when every name is present; an empty names array gives true.
         /// </summary>
-        protected bool ValidateQueryValues(NameValueCollection queryValues, string[] names) {
+        protected bool ValidateQueryValues(NameValueCollection queryValues, params string[] names) {
             foreach (var name in names) {
                 if (!ValidateQueryValue(name, queryValues)) {
                     return false;

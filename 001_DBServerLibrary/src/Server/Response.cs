@@ -60,6 +60,24 @@ namespace DBServerLibrary.Server {
             }
         }
 
+        /// <summary>
+        /// The text a controller gave for a redirect (HttpStatusCode.Found).
+        /// </summary>
+        public string GetRedirectUri() {
+            return ToString();
+        }
+
+        /// <summary>
+        /// The body as UTF-8 text; the stream keeps its position.
+        /// </summary>
+        public override string ToString() {
+            var position = stream.Position;
+            stream.Seek(0, SeekOrigin.Begin);
+            var text = new StreamReader(stream, Encoding.UTF8).ReadToEnd();
+            stream.Seek(position, SeekOrigin.Begin);
+            return text;
+        }
+
         public void Dispose() {
            Dispose(true);
            GC.SuppressFinalize(this);

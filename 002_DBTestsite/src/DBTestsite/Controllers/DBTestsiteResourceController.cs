@@ -4,6 +4,7 @@ using DBServerLibrary.Server;
 using System;
 using System.IO;
 using System.Net;
+using DBServerLibrary.Content;
 
 namespace DBTestsite.Controllers
 {
@@ -16,7 +17,7 @@ namespace DBTestsite.Controllers
 
         public Response Get(string resource)
         {
-            resource = resource.Replace('/', '\\');
+            resource = resource.Replace('/', Path.DirectorySeparatorChar);
             string asm_location = System.IO.Path.Combine(AssemblyLocation, ResourceLocation);
             resource = System.IO.Path.Combine(asm_location, resource);
             if (System.IO.File.Exists(resource))
