@@ -251,8 +251,7 @@ namespace DBServerLibrary
                 {
                     error = E.InnerException.Message;
                 }
-                // The message carries the "Get" label although this is the POST handler.
-                error = String.Format("Get {0}", error);
+                error = String.Format("Post {0}", error);
             }
             if (errorController == null) {
                 errorController = new ErrorController(404, error);

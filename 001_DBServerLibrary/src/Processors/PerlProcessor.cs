@@ -111,7 +111,7 @@ namespace DBServerLibrary.Processors {
                     output.SetLength(htmlBytes.Length);
                     output.Write(htmlBytes, 0, htmlBytes.Length);
                 } catch (Exception e) {
-					cerr.Initialize(404, string.Format("PerlProcessor", e.Message));
+					cerr.Initialize(404, string.Format("PerlProcessor {0}", e.Message));
                     var newhtml = cerr.Error.ToString();
                     // Length here counts chars while the bytes written are UTF-8. Non-ASCII text
                     // makes these differ.

@@ -36,7 +36,7 @@ namespace DBServerLibrary.Processors
                 }
                 if (rubyElement == null)
                 {
-                    throw new System.Exception("A configuration element for perl does not exist.");
+                    throw new System.Exception("A configuration element for php does not exist.");
                 }
             }
             catch (ConfigurationErrorsException E)

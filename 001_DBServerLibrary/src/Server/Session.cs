@@ -198,6 +198,7 @@ namespace DBServerLibrary.Server {
                         Monitor.Enter(list, ref isLocked);
                         foreach (var session in list) {
                             if (session.Id.ToString() == id) {
+                                session.Update();
                                 return session;
                             }
                         }
@@ -290,8 +291,6 @@ namespace DBServerLibrary.Server {
                     }
 
                     if (identifier.Length > 0) {
-                        // A found session is returned without Update, so lastChecked is not
-                        // refreshed here.
                         result = sessionList.GetSession(identifier);
                     }
                 }
