@@ -1,0 +1,4 @@
+use strict;
+use warnings;
+
+printf "<p>Hello from Perl %vd</p>\n", $^V;
