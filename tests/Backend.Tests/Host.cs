@@ -77,7 +77,7 @@ namespace Backend.Tests
             return Send(path, "POST", Encoding.UTF8.GetBytes(form), "application/x-www-form-urlencoded", id);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             process.StandardInput.WriteLine();
             if (!process.WaitForExit(10000))

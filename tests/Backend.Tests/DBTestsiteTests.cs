@@ -1,0 +1,71 @@
+using System;
+using System.Net;
+using Xunit;
+
+namespace Backend.Tests
+{
+    [Collection("host")]
+    public class DBTestsiteTests
+    {
+        const string Heading = "<h1>DBTestsite</h1>";
+        const string Menu = "<a href=\"../home/put\">Put</a>";
+        readonly HostFixture host;
+
+        public DBTestsiteTests(HostFixture host)
+        {
+            this.host = host;
+        }
+
+        [Fact]
+        public void IndexAndAboutHaveHeaderMenuAndText()
+        {
+            var index = host.Send("DBTestsite/home/index").Body;
+            var about = host.Send("DBTestsite/about/index").Body;
+
+            Assert.Contains(Heading, index);
+            Assert.Contains(Menu, index);
+            Assert.Contains("<p>Lorem ipsum", index);
+            Assert.Contains(Heading, about);
+            Assert.Contains(Menu, about);
+            Assert.Contains("<p>This test site is a second module", about);
+        }
+
+        [Fact]
+        public void TimeShowsTodaysDate()
+        {
+            Assert.Contains(DateTime.Now.ToShortDateString(), host.Send("DBTestsite/home/time").Body);
+        }
+
+        [Fact]
+        public void PutRedirectsHome()
+        {
+            var reply = host.Send("DBTestsite/home/put");
+
+            Assert.Equal(HttpStatusCode.Found, reply.Status);
+            Assert.Equal("/dbwebservice/dbtestsite/home/index", reply.Headers[HttpResponseHeader.Location]);
+        }
+
+        [Fact]
+        public void ActionsNamedOnlyByTheirAttributesRunPhpAndPerl()
+        {
+            var php = host.Send("DBTestsite/home/phptest").Body;
+            var info = host.Send("DBTestsite/home/info").Body;
+            var perl = host.Send("DBTestsite/home/perltest").Body;
+
+            Assert.Contains("Hello from PHP", php);
+            Assert.Contains(Heading, php);
+            Assert.Contains("PHP Version", info);
+            Assert.Contains("<p>Hello from Perl", perl);
+            Assert.DoesNotContain("#exec", perl);
+        }
+
+        [Fact]
+        public void MissingResourceAnswersThisSitesErrorPage()
+        {
+            var body = host.Send("DBTestsite/res/missing.css").Body;
+
+            Assert.Contains("<h2>Test site error 404</h2>", body);
+            Assert.Contains("Resource is not found.", body);
+        }
+    }
+}
