@@ -48,15 +48,7 @@ namespace Backend.Tests
         [Fact]
         public void ActionsNamedOnlyByTheirAttributesRunPhpAndPerl()
         {
-            var php = host.Send("DBTestsite/home/phptest").Body;
-            var info = host.Send("DBTestsite/home/info").Body;
-            var perl = host.Send("DBTestsite/home/perltest").Body;
-
-            Assert.Contains("Hello from PHP", php);
-            Assert.Contains(Heading, php);
-            Assert.Contains("PHP Version", info);
-            Assert.Contains("<p>Hello from Perl", perl);
-            Assert.DoesNotContain("#exec", perl);
+            DBWebsiteTests.AssertRunsPhpAndPerl(host, "DBTestsite", Heading);
         }
 
         [Fact]

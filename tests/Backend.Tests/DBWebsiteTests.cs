@@ -96,18 +96,26 @@ namespace Backend.Tests
             Assert.EndsWith("\"state\":\"Win\"}", evil);
         }
 
-        [Fact]
-        public void RunsPhpAndPerl()
+        /// <summary>
+        /// home/phptest, home/info and home/perltest of a site show what php and perl printed.
+        /// </summary>
+        internal static void AssertRunsPhpAndPerl(HostFixture host, string site, string heading)
         {
-            var php = host.Send("DBWebsite/home/phptest").Body;
-            var info = host.Send("DBWebsite/home/info").Body;
-            var perl = host.Send("DBWebsite/home/perltest").Body;
+            var php = host.Send(site + "/home/phptest").Body;
+            var info = host.Send(site + "/home/info").Body;
+            var perl = host.Send(site + "/home/perltest").Body;
 
             Assert.Contains("Hello from PHP", php);
-            Assert.Contains(Heading, php);
+            Assert.Contains(heading, php);
             Assert.Contains("PHP Version", info);
             Assert.Contains("<p>Hello from Perl", perl);
             Assert.DoesNotContain("#exec", perl);
+        }
+
+        [Fact]
+        public void RunsPhpAndPerl()
+        {
+            AssertRunsPhpAndPerl(host, "DBWebsite", Heading);
         }
 
         [Fact]
