@@ -125,6 +125,9 @@ namespace DBServerLibrary
                                 context.OutgoingResponse.StatusCode = response.Status;
                                 context.OutgoingResponse.ContentType = "text/plain";
                                 return new MemoryStream(Encoding.UTF8.GetBytes(""));
+                            default:
+                                response.Output.Close();
+                                break;
                         }
                     }
                 }
@@ -157,6 +160,7 @@ namespace DBServerLibrary
                 errorController.Initialize(404, error);
             }
             context.OutgoingResponse.ContentType = "text/html";
+            context.OutgoingResponse.StatusCode = errorController.Error.Status;
             // The error stream may already have been written to, so it is rewound before WCF reads
             // it.
             errorController.Error.Output.Seek(0, SeekOrigin.Begin);
@@ -237,6 +241,9 @@ namespace DBServerLibrary
                                 context.OutgoingResponse.StatusCode = response.Status;
                                 context.OutgoingResponse.ContentType = "text/plain";
                                 return new MemoryStream(Encoding.UTF8.GetBytes(""));
+                            default:
+                                response.Output.Close();
+                                break;
                         }
                     }
                 }
@@ -259,6 +266,7 @@ namespace DBServerLibrary
                 errorController.Initialize(404, error);
             }
             context.OutgoingResponse.ContentType = "text/html";
+            context.OutgoingResponse.StatusCode = errorController.Error.Status;
             errorController.Error.Output.Seek(0, SeekOrigin.Begin);
             return errorController.Error.Output;
         }
@@ -273,6 +281,7 @@ namespace DBServerLibrary
             IErrorController errorController = new ErrorController(404, error);
             string response = errorController.Error.ToString();
             context.OutgoingResponse.ContentType = "text/html";
+            context.OutgoingResponse.StatusCode = errorController.Error.Status;
             return new MemoryStream(Encoding.UTF8.GetBytes(response));
         }
 
@@ -283,6 +292,7 @@ namespace DBServerLibrary
             IErrorController errorController = new ErrorController(404, error);
             string response = errorController.Error.ToString();
             context.OutgoingResponse.ContentType = "text/html";
+            context.OutgoingResponse.StatusCode = errorController.Error.Status;
             return new MemoryStream(Encoding.UTF8.GetBytes(response));
         }
     }

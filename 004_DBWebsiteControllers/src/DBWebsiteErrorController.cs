@@ -19,6 +19,7 @@ namespace DBWebsite.Controllers
     public class DBWebsiteErrorController : DBWebsiteBaseController, IErrorController
     {
         private string error = "";
+        private int code = 404;
 
         public DBWebsiteErrorController()
         {
@@ -33,6 +34,7 @@ namespace DBWebsite.Controllers
         }
         public void Initialize(int code)
         {
+            this.code = code;
             StringBuilder codeString = new StringBuilder("HTTP");
             codeString.Append(code);
 
@@ -48,6 +50,7 @@ namespace DBWebsite.Controllers
         }
         public void Initialize(int code, string reason)
         {
+            this.code = code;
             StringBuilder codeString = new StringBuilder("HTTP");
             codeString.Append(code);
 
@@ -64,7 +67,7 @@ namespace DBWebsite.Controllers
 
         public Response Error
         {
-            get { return new Response(error, HttpStatusCode.OK, "text/html"); }
+            get { return new Response(error, (HttpStatusCode)code, "text/html"); }
         }
     }
 }

@@ -54,10 +54,11 @@ namespace Backend.Tests
         [Fact]
         public void MissingResourceAnswersThisSitesErrorPage()
         {
-            var body = host.Send("DBTestsite/res/missing.css").Body;
+            var reply = host.Send("DBTestsite/res/missing.css");
 
-            Assert.Contains("<h2>Test site error 404</h2>", body);
-            Assert.Contains("Resource is not found.", body);
+            Assert.Equal(HttpStatusCode.NotFound, reply.Status);
+            Assert.Contains("<h2>Test site error 404</h2>", reply.Body);
+            Assert.Contains("Resource is not found.", reply.Body);
         }
     }
 }

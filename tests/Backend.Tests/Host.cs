@@ -46,7 +46,8 @@ namespace Backend.Tests
         public string BaseUri { get; private set; }
 
         /// <summary>
-        /// Sends one request, with the visitor's id cookie when one is given; redirects are not followed.
+        /// Sends one request, with the visitor's id cookie when one is given; redirects are not followed,
+        /// and an error status is returned like any other.
         /// </summary>
         public Reply Send(string path, string method = "GET", byte[] body = null, string contentType = null, string id = null)
         {
@@ -65,7 +66,16 @@ namespace Backend.Tests
                     stream.Write(body, 0, body.Length);
                 }
             }
-            using (var response = (HttpWebResponse)request.GetResponse())
+            HttpWebResponse answer;
+            try
+            {
+                answer = (HttpWebResponse)request.GetResponse();
+            }
+            catch (WebException e) when (e.Response != null)
+            {
+                answer = (HttpWebResponse)e.Response;
+            }
+            using (var response = answer)
             using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
             {
                 return new Reply(response.StatusCode, response.Headers, reader.ReadToEnd());

@@ -43,6 +43,7 @@ namespace Backend.Tests
         {
             var reply = host.Send("Nosite/home/index");
 
+            Assert.Equal(HttpStatusCode.NotFound, reply.Status);
             Assert.Contains("<h1>Error 404</h1>", reply.Body);
             Assert.Contains("Resource is not found.", reply.Body);
         }
@@ -54,6 +55,7 @@ namespace Backend.Tests
             {
                 var reply = host.Send("DBWebsite/home/index", method, new byte[0], "text/plain");
 
+                Assert.Equal(HttpStatusCode.NotFound, reply.Status);
                 Assert.Contains("Resource is not found.", reply.Body);
             }
         }
@@ -68,6 +70,7 @@ namespace Backend.Tests
 
             Assert.Equal("text/css", found.Headers[HttpResponseHeader.ContentType]);
             Assert.Equal(file, found.Body);
+            Assert.Equal(HttpStatusCode.NotFound, missing.Status);
             Assert.Contains("<h1>DBWebsite</h1>", missing.Body);
             Assert.Contains("<h2>Error 404</h2>", missing.Body);
         }

@@ -12,6 +12,7 @@ namespace DBServerLibrary.Controllers {
     public class ErrorController : HtmlController, IErrorController {
 
         string error = "";
+        int code = 404;
 							
         public ErrorController() {
         }
@@ -28,6 +29,7 @@ namespace DBServerLibrary.Controllers {
         /// For a code with no HTTPnnn resource entry, GetString returns null and {1} renders empty.
         /// </summary>
         public void Initialize(int code) {
+            this.code = code;
             var key = new StringBuilder("HTTP");
             key.Append(code);
 
@@ -41,6 +43,7 @@ namespace DBServerLibrary.Controllers {
         }
 
         public void Initialize(int code, string reason) {
+            this.code = code;
             var key = new StringBuilder("HTTP");
             key.Append(code);
 
@@ -54,9 +57,7 @@ namespace DBServerLibrary.Controllers {
 
         public Response Error {
             get {
-                // The page is always sent with status 200; the error code appears only in the
-                // body.
-                return new Response(error, HttpStatusCode.OK, "text/html");
+                return new Response(error, (HttpStatusCode)code, "text/html");
             }
 
         }

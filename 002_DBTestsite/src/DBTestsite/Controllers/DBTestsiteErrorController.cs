@@ -12,6 +12,7 @@ namespace DBTestsite.Controllers
     class DBTestsiteErrorController : DBTestsiteBaseController, IErrorController
     {
         private string error = "";
+        private int code = 404;
 
         public DBTestsiteErrorController() : base()
         { }
@@ -28,6 +29,7 @@ namespace DBTestsite.Controllers
 
         public void Initialize(int code)
         {
+            this.code = code;
             var error_builder = new StringBuilder("HTTP");
 
             error_builder.Append(code);
@@ -40,6 +42,7 @@ namespace DBTestsite.Controllers
 
         public void Initialize(int code, string reason)
         {
+            this.code = code;
             var error_builder = new StringBuilder("HTTP");
 
             error_builder.Append(code);
@@ -54,7 +57,7 @@ namespace DBTestsite.Controllers
         {
             get
             {
-                return new Response(error, System.Net.HttpStatusCode.OK, "text/html");
+                return new Response(error, (System.Net.HttpStatusCode)code, "text/html");
             }
         }
     }
