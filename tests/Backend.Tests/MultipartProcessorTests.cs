@@ -10,12 +10,12 @@ namespace Backend.Tests
         const string Boundary = "----Boundary7MA4YWxk";
 
         [Fact]
-        public void SplitsATextFieldAndAFile()
+        public void SplitsAFieldOfSeveralLinesAndAFile()
         {
-            var file = new byte[] { 0, 1, 2, 255, 13, 10, 65 };
+            var file = new byte[] { 0, 1, 2, 255, 13, 10, 45, 45, 65 };
             var body = new MemoryStream();
             var head = Encoding.UTF8.GetBytes("--" + Boundary + "\r\n" +
-                "Content-Disposition: form-data; name=\"title\"\r\n\r\nHello world\r\n" +
+                "Content-Disposition: form-data; name=\"title\"\r\n\r\nHello\r\n\r\nworld\r\n" +
                 "--" + Boundary + "\r\n" +
                 "Content-Disposition: form-data; name=\"file\"; filename=\"data.bin\"\r\n" +
                 "Content-Type: application/octet-stream\r\n\r\n");
@@ -29,7 +29,7 @@ namespace Backend.Tests
 
             Assert.Equal(2, processor.Count);
             Assert.Equal("title", processor.Parts[0].FieldName);
-            Assert.Equal("Hello world", processor.Parts[0].FieldValue);
+            Assert.Equal("Hello\r\n\r\nworld", processor.Parts[0].FieldValue);
             Assert.Equal("data.bin", processor.Parts[1].FileName);
             Assert.Equal("application/octet-stream", processor.Parts[1].ContentType);
             Assert.Equal(file, processor.Parts[1].Binary);

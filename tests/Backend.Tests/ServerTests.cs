@@ -31,11 +31,14 @@ namespace Backend.Tests
         {
             var noAction = host.Send("DBWebsite/home");
             var unknownAction = host.Send("DBWebsite/about/nothing");
+            var emptyAction = host.Send("DBWebsite/about/");
 
             Assert.Equal(HttpStatusCode.Found, noAction.Status);
             Assert.Equal("/dbwebservice/dbwebsite/home/index", noAction.Headers[HttpResponseHeader.Location]);
             Assert.Equal(HttpStatusCode.Found, unknownAction.Status);
             Assert.Equal("/dbwebservice/dbwebsite/about/index", unknownAction.Headers[HttpResponseHeader.Location]);
+            Assert.Equal(HttpStatusCode.Found, emptyAction.Status);
+            Assert.Equal("/dbwebservice/dbwebsite/about/index", emptyAction.Headers[HttpResponseHeader.Location]);
         }
 
         [Fact]

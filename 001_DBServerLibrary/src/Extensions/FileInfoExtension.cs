@@ -14,8 +14,9 @@ namespace DBServerLibrary.Extensions {
                 foundFile = true;
             } else {
                 var pathlist = Environment.GetEnvironmentVariable("PATH");
-                // PATH entries are separated by ';' as on Windows; an unset PATH makes this throw.
-                var arrayList = pathlist.Split(';');
+                // PATH entries are separated by ';' on Windows and ':' elsewhere; an unset PATH
+                // makes this throw.
+                var arrayList = pathlist.Split(Path.PathSeparator);
                 var paths = Array.ConvertAll<string, string>(arrayList, p => p.Trim());
                 foreach (var p in paths) {
                     var newpath = Path.Combine(p, path);

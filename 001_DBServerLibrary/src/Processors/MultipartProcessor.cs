@@ -71,8 +71,8 @@ namespace DBServerLibrary.Processors {
         }
 
         /// <summary>
-        /// Reads header lines until Content-Type, which starts a binary body; otherwise the first
-        /// non-header line becomes FieldValue.
+        /// Reads header lines until Content-Type, which starts a binary body; otherwise the
+        /// non-header lines, joined by line breaks, become FieldValue.
         /// </summary>
         void ParseChunk(Chunk chunk) {
             Part part = new Part();
@@ -108,10 +108,11 @@ namespace DBServerLibrary.Processors {
                         }
                     } else if ((pos = boundaryLine.IndexOf(contentType, StringComparison.OrdinalIgnoreCase)) >= 0) {
                         part.ContentType = boundaryLine.Substring(pos + contentType.Length).Trim();
-                        // The body runs from after the blank line to the next "\r\n--". The line
-                        // break before the boundary belongs to the delimiter, not the data.
+                        // The body runs from after the blank line to the "\r\n--" that ends the
+                        // chunk. The line break before the boundary belongs to the delimiter, not
+                        // the data.
                         index = chunk.chunk.Index(eol2, temp);
-                        length = chunk.chunk.Index(end, index);
+                        length = chunk.chunk.Length - end.Length;
                         index += eol2.Length;
                         len = length - index;
                         part.Binary = chunk.chunk.Skip(index).Take(len).ToArray();
@@ -119,7 +120,7 @@ namespace DBServerLibrary.Processors {
                     } else if ((pos = boundaryLine.IndexOf(contentTransferEncoding, StringComparison.OrdinalIgnoreCase)) >= 0) {
                         part.ContentTransferEncoding = boundaryLine.Substring(pos + contentTransferEncoding.Length).Trim();
                     } else {
-                        part.FieldValue = boundaryLine.Trim();
+                        part.FieldValue = foundFieldValue ? part.FieldValue + eol + boundaryLine.Trim() : boundaryLine.Trim();
                         foundFieldValue = true;
                     }
                 } else {
@@ -131,10 +132,12 @@ namespace DBServerLibrary.Processors {
                             break;
                         }
                     }
+                    if (foundFieldValue) {
+                        part.FieldValue += eol;
+                    }
                 }
                 temp += eol.Length;
                 index = temp;
-                line++;
             }
             parts.Add(part);
         }

@@ -25,9 +25,9 @@ namespace DBServerLibrary.Processors {
             
             {
                 var session = Session.CurrentSession;
-                // Requires a current session with a "site" property matching a registered site.
-                // Otherwise First throws before any error page can be built.
-                var site = Site.Sites.First(p => p.Key.Equals((string)session.Properties["site"], StringComparison.InvariantCultureIgnoreCase)).Value;
+                // Requires a current session with a "site" property; a site that is not registered
+                // gives the library's error controller.
+                var site = Site.Sites.FirstOrDefault(p => p.Key.Equals((string)session.Properties["site"], StringComparison.InvariantCultureIgnoreCase)).Value;
                 cerr = site != null ? site.ErrorController : new ErrorController();
             }
 
@@ -71,8 +71,8 @@ namespace DBServerLibrary.Processors {
 
                     while (pos >= 0) {
                        // Positions are rescanned from 0 after each replacement because replacing
-                       // the tag shifts later text. A directive whose tag is not found would be
-                       // found again on every pass.
+                       // the tag shifts later text. A directive outside a comment tag stays as it
+                       // is, and the search goes on after it.
                        if ((pos = GetNextExec(html, pos, out input)) > 0) {
                            var position = pos;
                            if ((position = GetShellTag(input, position, out  tag)) > 0) {
@@ -96,13 +96,13 @@ namespace DBServerLibrary.Processors {
                                // WaitForExit with no argument also waits for the redirected output
                                // to drain, so output is complete before the splice.
                                command.WaitForExit();
-                               // All copies of the same tag text are replaced at once. Lines are
-                               // joined without newlines because DataReceived drops them.
-                               html = html.Replace(tag, Encoding.Default.GetString(output.ToArray()));
+                               command.Dispose();
+                               // All copies of the same tag text are replaced at once.
+                               html = html.Replace(tag, Encoding.UTF8.GetString(output.ToArray()));
                                // Reset so the next script's output is not mixed with this one.
                                output.SetLength(0);
+                               pos = 0;
                            }
-                           pos = 0;
                        }  
                     }
 
@@ -112,18 +112,17 @@ namespace DBServerLibrary.Processors {
                     output.Write(htmlBytes, 0, htmlBytes.Length);
                 } catch (Exception e) {
 					cerr.Initialize(404, string.Format("PerlProcessor {0}", e.Message));
-                    var newhtml = cerr.Error.ToString();
-                    // Length here counts chars while the bytes written are UTF-8. Non-ASCII text
-                    // makes these differ.
-                    error.SetLength(newhtml.Length);
-                    error.Write(Encoding.UTF8.GetBytes(newhtml), 0, newhtml.Length);
+                    var newhtml = Encoding.UTF8.GetBytes(cerr.Error.ToString());
+                    // The page replaces any stderr text already written.
+                    error.SetLength(0);
+                    error.Write(newhtml, 0, newhtml.Length);
                     HasError = true;
                 }
             } else {
 				cerr.Initialize(404, "Perl is not supported");
-                var newhtml = cerr.Error.ToString();
+                var newhtml = Encoding.UTF8.GetBytes(cerr.Error.ToString());
                 error.SetLength(newhtml.Length);
-                error.Write(Encoding.UTF8.GetBytes(newhtml), 0, newhtml.Length);
+                error.Write(newhtml, 0, newhtml.Length);
                 HasError = true;
             }
         }
@@ -193,11 +192,11 @@ namespace DBServerLibrary.Processors {
         
         /// <summary>
         /// Runs on a thread-pool thread; each line arrives without its newline and is appended as
-        /// UTF-8.
+        /// UTF-8 with a newline.
         /// </summary>
         void DataReceived(object sender, DataReceivedEventArgs e) {
             if (e.Data != null) {
-                var bytes = Encoding.UTF8.GetBytes(e.Data);
+                var bytes = Encoding.UTF8.GetBytes(e.Data + "\n");
                 output.SetLength(output.Length + bytes.Length);
                 output.Write(bytes, 0, bytes.Length);
             }

@@ -22,9 +22,9 @@ namespace DBServerLibrary.Processors
         private MemoryStream error = new System.IO.MemoryStream();
         public PhpProcessor(string file) {
             var context = Session.CurrentSession;
-            // Needs the "site" property that DBWebService.Get set on the current session; First()
-            // throws when no configured site matches.
-            var site = (from p in Site.Sites where p.Key.Equals((string)context.Properties["site"], StringComparison.InvariantCultureIgnoreCase) select p.Value).First();
+            // Needs the "site" property that DBWebService.Get set on the current session; a site
+            // that is not registered gives the library's error controller.
+            var site = (from p in Site.Sites where p.Key.Equals((string)context.Properties["site"], StringComparison.InvariantCultureIgnoreCase) select p.Value).FirstOrDefault();
             IErrorController errorController = site != null ? site.ErrorController : new ErrorController();
             ProcessorElement rubyElement = null;
             try
@@ -79,6 +79,7 @@ namespace DBServerLibrary.Processors
                     // Blocks until the interpreter exits, so both streams are complete when the
                     // constructor returns.
                     process.WaitForExit();
+                    process.Dispose();
                 }
                 catch (System.Exception E)
                 {
@@ -129,9 +130,8 @@ namespace DBServerLibrary.Processors
         {
             if (e.Data != null)
             {
-                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(e.Data);
-                // Lines are appended without their line breaks, so multi-line output arrives
-                // joined.
+                // Each line arrives without its line break, which is added back.
+                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(e.Data + "\n");
                 output.SetLength(output.Length + bytes.Length);
                 output.Write(bytes, 0, bytes.Length);
             }

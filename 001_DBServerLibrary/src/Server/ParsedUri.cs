@@ -88,6 +88,11 @@ namespace DBServerLibrary.Server
                         return;
                     }
                 }
+                else
+                {
+                    Redirect = GetDefaultUriFromModule();
+                    return;
+                }
                 // For resources every token after the resource segment becomes Path, e.g.
                 // "Site/res/css/a.css" gives Path "css/a.css".
                 if (resource)
@@ -172,12 +177,12 @@ namespace DBServerLibrary.Server
 
         /// <summary>
         /// An attribute match wins; otherwise the name becomes module.Capitalised + "Controller",
-        /// e.g. "Site" and "user" give "Site.UserController". An empty input throws on tmp[0].
+        /// e.g. "Site" and "user" give "Site.UserController". An empty input gives an empty name.
         /// </summary>
         private string GetControllerName(string assyName, string input)
         {
             string controller = GetControllerNameFromAttribute(Module, input);
-            if (controller.Length == 0)
+            if (controller.Length == 0 && input.Length > 0)
             {
                 StringBuilder stringBuilder = new StringBuilder();
                 string tmp = input.ToLower();
@@ -196,12 +201,12 @@ namespace DBServerLibrary.Server
 
         /// <summary>
         /// Same casing rule as controllers without a suffix: "view" gives "View". GetMethod later
-        /// matches case-sensitively.
+        /// matches case-sensitively. An empty input gives an empty name.
         /// </summary>
         private string GetActionName(string input)
         {
             string action = GetActionNameFromAttribute(Module, ControllerName, input);
-            if (action.Length == 0)
+            if (action.Length == 0 && input.Length > 0)
             {
                 StringBuilder stringBuilder = new StringBuilder();
                 string tmp = input.ToLower();

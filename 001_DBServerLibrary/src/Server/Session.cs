@@ -53,6 +53,7 @@ namespace DBServerLibrary.Server {
                 try {
                     list = new List<Session>();
                     cleanThread = new Thread(Clean);
+                    cleanThread.IsBackground = true;
                     cleanThread.Start();
                 } catch {
                     throw;
@@ -215,7 +216,8 @@ namespace DBServerLibrary.Server {
         public DateTime lastChecked = DateTime.Now;
 
         private static SessionList sessionList = null;
-        private static ThreadLocal<Session> currentSession;
+        private static readonly object sessionListLock = new Object();
+        private static ThreadLocal<Session> currentSession = new ThreadLocal<Session>();
 
         protected Session(WebOperationContext context) {
             Id = Guid.NewGuid();
@@ -249,19 +251,14 @@ namespace DBServerLibrary.Server {
         }
 
         /// <summary>
-        /// The setter replaces the ThreadLocal for all threads, so the latest value is seen
-        /// everywhere and the old holder is disposed. Reading before any set throws because
-        /// currentSession is null.
+        /// Each thread sees the session it set itself; reading before any set gives null.
         /// </summary>
         public static Session CurrentSession {
             get {
                 return currentSession.Value;
             }
             set {
-                if (currentSession != null && currentSession.Value != value) {
-                        currentSession.Dispose();
-                }
-                currentSession = new ThreadLocal<Session>(() => value);
+                currentSession.Value = value;
             }
         }
 
@@ -295,7 +292,11 @@ namespace DBServerLibrary.Server {
                     }
                 }
             } else {
-                sessionList = new SessionList();
+                lock (sessionListLock) {
+                    if (sessionList == null) {
+                        sessionList = new SessionList();
+                    }
+                }
             }
 
             if (result == null) {

@@ -7,11 +7,12 @@ using Xunit;
 namespace Backend.Tests
 {
     /// <summary>
-    /// A copy of the built host whose config sets a two second sessionTimeout and port 8081.
+    /// A copy of the built host whose config sets a two second sessionTimeout, port 8081 and php and
+    /// perl by their bare names, and whose test site's perl page has a directive outside a comment.
     /// </summary>
-    public class ShortSessionHost : HostFixture
+    public class CopiedHost : HostFixture
     {
-        public ShortSessionHost() : base(Copy(), 8081)
+        public CopiedHost() : base(Copy(), 8081)
         {
         }
 
@@ -35,7 +36,13 @@ namespace Backend.Tests
             settings.Add(new XElement("DBServerLibrary.DBServerSettings",
                 new XElement("setting", new XAttribute("name", "sessionTimeout"), new XAttribute("serializeAs", "String"),
                     new XElement("value", "2"))));
+            foreach (var processor in config.Root.Element("ProcessorsSection").Element("ProcessorCollection").Elements())
+            {
+                processor.SetAttributeValue("path", processor.Attribute("name").Value);
+            }
             config.Save(configFile);
+            var page = Path.Combine(target, "sites/DBTestsite/Resources/test.shtml");
+            File.WriteAllText(page, File.ReadAllText(page).Replace("<!--#exec", "<p>#exec cgi=\"test.pl\" as text</p>\n<!--#exec"));
             return target;
         }
 
@@ -46,11 +53,11 @@ namespace Backend.Tests
         }
     }
 
-    public class SessionTests : IClassFixture<ShortSessionHost>
+    public class CopiedHostTests : IClassFixture<CopiedHost>
     {
-        readonly ShortSessionHost host;
+        readonly CopiedHost host;
 
-        public SessionTests(ShortSessionHost host)
+        public CopiedHostTests(CopiedHost host)
         {
             this.host = host;
         }
@@ -68,6 +75,15 @@ namespace Backend.Tests
             }
 
             Assert.NotEqual(idle, host.Send("DBWebsite/home/index", id: idle).Id);
+        }
+
+        [Fact]
+        public void PerlPageLeavesADirectiveOutsideACommentAndFindsPerlOnThePath()
+        {
+            var perl = host.Send("DBTestsite/home/perltest").Body;
+
+            Assert.Contains("<p>#exec cgi=\"test.pl\" as text</p>", perl);
+            Assert.Contains("<p>Hello from Perl", perl);
         }
     }
 }
