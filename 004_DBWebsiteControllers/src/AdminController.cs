@@ -75,7 +75,7 @@ namespace DBWebsite.Controllers
                                         .Replace("{header}", new HeadingRenderer().GetHeading())
                                         .Replace("{menu}", ReadFile(GetResourcePath("menu.html")));
 
-                        return new Response(string.Format(content, parsedBody["firstname"], parsedBody["lastname"]),
+                        return new Response(string.Format(content, HttpUtility.HtmlEncode(parsedBody["firstname"]), HttpUtility.HtmlEncode(parsedBody["lastname"])),
                             HttpStatusCode.OK, "text/html");
                     }
                 }
@@ -95,7 +95,7 @@ namespace DBWebsite.Controllers
             {
                 if (!queryValues.AllKeys.Contains("completed"))
                     return new Response("admin/upload?completed", HttpStatusCode.Found, "text/html");
-                content = string.Format("{0} Uploaded.", queryValues["completed"]);
+                content = string.Format("{0} Uploaded.", HttpUtility.HtmlEncode(queryValues["completed"]));
             }
 
             return new Response(ReadFile(GetResourcePath("upload.html"))
@@ -108,6 +108,9 @@ namespace DBWebsite.Controllers
         public Response Uploadfile(Request request)
         {
             string completed = "";
+            // only a visitor who has logged in may upload
+            if (!Session.CurrentSession.Properties.ContainsKey("username"))
+                return new Response("admin/login", HttpStatusCode.Found, "text/html");
             // not all browsers set the input stream to null
             if (request.InputStream != null)
             {

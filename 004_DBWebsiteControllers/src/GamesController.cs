@@ -152,6 +152,7 @@ namespace DBWebsite.Controllers
                 catch(Exception ex)
                 {
                     Console.WriteLine(string.Format("Move {0}", ex.Message));
+                    return new Response("{\"error\":404, \"description\":\"Bad Request\"};", HttpStatusCode.NotFound, "application/json");
                 }
                 // next is null when the board is full
                 if (next == null)

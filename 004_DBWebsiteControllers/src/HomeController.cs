@@ -52,16 +52,14 @@ namespace DBWebsite.Controllers
             // the error stream otherwise.
             if (!processor.HasError)
             {
-                // GetBuffer returns the whole internal buffer, which can be longer than the
-                // written length, so the string may carry trailing zero characters.
-                var output = Encoding.Default.GetString(((MemoryStream)processor.Output).GetBuffer());
+                var output = Encoding.UTF8.GetString(((MemoryStream)processor.Output).ToArray());
                 return new Response(output, HttpStatusCode.OK, "text/html");
             }
             else
             {
                 // Script errors are returned with status 200, so the client sees the error text as
                 // a normal page.
-                var error = Encoding.Default.GetString(((MemoryStream)processor.Error).GetBuffer());
+                var error = Encoding.UTF8.GetString(((MemoryStream)processor.Error).ToArray());
                 return new Response(error, HttpStatusCode.OK, "text/html");
             }
         }
@@ -74,7 +72,7 @@ namespace DBWebsite.Controllers
 
             if (!processor.HasError)
             {
-                var output = Encoding.Default.GetString(((MemoryStream)processor.Output).GetBuffer());
+                var output = Encoding.UTF8.GetString(((MemoryStream)processor.Output).ToArray());
                 // Unlike the info page, the script output is treated as a template and gets the
                 // shared header and menu.
                 output = output.Replace("{header}", new HeadingRenderer().GetHeading()).Replace("{menu}", ReadFile(GetResourcePath("menu.html")));
@@ -82,7 +80,7 @@ namespace DBWebsite.Controllers
             }
             else
             {
-                var error = Encoding.Default.GetString(((MemoryStream)processor.Error).GetBuffer());
+                var error = Encoding.UTF8.GetString(((MemoryStream)processor.Error).ToArray());
                 return new Response(error, HttpStatusCode.OK, "text/html");
             }
         }
@@ -95,15 +93,13 @@ namespace DBWebsite.Controllers
 
             if (!processor.HasError)
             {
-                // Output is decoded with the machine's default code page, so non-ASCII text
-                // depends on the host's settings.
-                var output = Encoding.Default.GetString(((MemoryStream)processor.Output).GetBuffer());
+                var output = Encoding.UTF8.GetString(((MemoryStream)processor.Output).ToArray());
                 output = output.Replace("{header}", new HeadingRenderer().GetHeading()).Replace("{menu}", ReadFile(GetResourcePath("menu.html")));
                 return new Response(output, HttpStatusCode.OK, "text/html");
             }
             else
             {
-                var error = Encoding.Default.GetString(((MemoryStream)processor.Error).GetBuffer());
+                var error = Encoding.UTF8.GetString(((MemoryStream)processor.Error).ToArray());
                 return new Response(error, HttpStatusCode.OK, "text/html");
             }
         }

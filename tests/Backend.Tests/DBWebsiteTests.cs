@@ -40,46 +40,55 @@ namespace Backend.Tests
         [Fact]
         public void RegisterShowsBothNamesAndRefusesAMissingOne()
         {
-            var registered = host.Post("DBWebsite/admin/response", "firstname=Ada&lastname=Lovelace").Body;
+            var registered = host.Post("DBWebsite/admin/response", "firstname=Ada&lastname=Lovelace+%26+Byron").Body;
             var refused = host.Post("DBWebsite/admin/response", "firstname=Ada").Body;
 
             Assert.Contains("First name: Ada", registered);
-            Assert.Contains("Last name: Lovelace", registered);
+            Assert.Contains("Last name: Lovelace &amp; Byron", registered);
             Assert.Contains("<h2>Error 404</h2>", refused);
         }
 
         [Fact]
-        public void LoginRedirectsHomeAndWelcomesTheUser()
+        public void LoginRedirectsHomeAndWelcomesTheUserOnBothSites()
         {
             var id = host.Send("DBWebsite/home/index").Id;
 
-            var login = host.Post("DBWebsite/admin/validate", "username=grace", id);
+            var login = host.Post("DBWebsite/admin/validate", "username=grace+%26+co", id);
             var next = host.Send("DBWebsite/home/index", id: id);
+            var testsite = host.Send("DBTestsite/home/index", id: id);
 
             Assert.Equal(HttpStatusCode.Found, login.Status);
             Assert.Equal("/dbwebservice/dbwebsite/home/index", login.Headers[HttpResponseHeader.Location]);
-            Assert.Contains("Welcome grace", next.Body);
+            Assert.Contains("Welcome grace &amp; co", next.Body);
+            Assert.Contains("Welcome grace &amp; co", testsite.Body);
         }
 
         [Fact]
-        public void UploadSavesTheFileAndReportsIt()
+        public void UploadSavesTheFileOfALoggedInUserAndReportsIt()
         {
             const string boundary = "----UploadBoundary";
-            var file = new byte[] { 1, 2, 3, 0, 254, 255, 13, 10 };
+            var file = new byte[] { 1, 2, 3, 0, 254, 255, 13, 10, 45, 45, 13, 10 };
             var head = Encoding.UTF8.GetBytes("--" + boundary + "\r\n" +
                 "Content-Disposition: form-data; name=\"file\"; filename=\"upload-test.bin\"\r\n" +
                 "Content-Type: application/octet-stream\r\n\r\n");
             var tail = Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
             var saved = Path.Combine(host.Directory, "sites/DBWebsite/Resources/upload/upload-test.bin");
             File.Delete(saved);
+            var body = head.Concat(file).Concat(tail).ToArray();
+            var id = host.Send("DBWebsite/home/index").Id;
 
-            var upload = host.Send("DBWebsite/admin/uploadfile", "POST", head.Concat(file).Concat(tail).ToArray(),
-                                   "multipart/form-data; boundary=" + boundary);
+            var refused = host.Send("DBWebsite/admin/uploadfile", "POST", body, "multipart/form-data; boundary=" + boundary, id);
+            Assert.False(File.Exists(saved));
+            host.Post("DBWebsite/admin/validate", "username=grace", id);
+            var upload = host.Send("DBWebsite/admin/uploadfile", "POST", body, "multipart/form-data; boundary=" + boundary, id);
             var page = host.Send("DBWebsite/admin/upload?completed=upload-test.bin");
+            var named = host.Send("DBWebsite/admin/upload?completed=Ada's.bin");
 
+            Assert.Equal("/dbwebservice/dbwebsite/admin/login", refused.Headers[HttpResponseHeader.Location]);
             Assert.Equal(file, File.ReadAllBytes(saved));
             Assert.Equal("/dbwebservice/dbwebsite/admin/upload?completed=upload-test.bin", upload.Headers[HttpResponseHeader.Location]);
             Assert.Contains("upload-test.bin Uploaded.", page.Body);
+            Assert.Contains("Ada&#39;s.bin Uploaded.", named.Body);
             File.Delete(saved);
         }
 
@@ -106,6 +115,8 @@ namespace Backend.Tests
             var perl = host.Send(site + "/home/perltest").Body;
 
             Assert.Contains("Hello from PHP", php);
+            Assert.Contains("<!DOCTYPE html>\n<html>", php);
+            Assert.DoesNotContain("\0", php + info + perl);
             Assert.Contains(heading, php);
             Assert.Contains("PHP Version", info);
             Assert.Contains("<p>Hello from Perl", perl);

@@ -5,6 +5,7 @@ using DBServerLibrary.Server;
 using System;
 using System.IO;
 using System.Resources;
+using System.Net;
 
 namespace DBTestsite
 {
@@ -22,7 +23,7 @@ namespace DBTestsite
             {
                 string login_text = "<a href=\"../admin/login\">Please login</a>";
                 if (session.Properties.ContainsKey("username"))
-                    login_text = string.Format("Welcome {0} ", (string)session.Properties["username"]);
+                    login_text = string.Format("Welcome {0} ", WebUtility.HtmlEncode((string)session.Properties["username"]));
                 heading = ReadFile(GetResourcePath("heading.html")).Replace("{login}", login_text);
             }
             else

@@ -1,5 +1,6 @@
 using DBWebsite.Controllers;
 using System;
+using System.Web;
 using DBServerLibrary.Server;
 
 namespace DBWebsite
@@ -29,7 +30,7 @@ namespace DBWebsite
             if (session != null)
             {
                 string username = session.Properties.ContainsKey("username") ? 
-                    String.Format("Welcome {0} ", (string)session.Properties["username"]) : 
+                    String.Format("Welcome {0} ", HttpUtility.HtmlEncode((string)session.Properties["username"])) : 
                     "<a href=\"../admin/login\">Please login</a>";
 
                 content = ReadFile(GetResourcePath("heading.html")).Replace("{login}", username);

@@ -34,10 +34,10 @@ namespace DBTestsite.Controllers
             string text;
             if (!processor.HasError)
             {
-                text = Encoding.Default.GetString(((MemoryStream)processor.Output).GetBuffer());
+                text = Encoding.UTF8.GetString(((MemoryStream)processor.Output).ToArray());
                 return new Response(text, HttpStatusCode.OK, "text/html");
             }
-            string error = Encoding.Default.GetString(((MemoryStream)processor.Error).GetBuffer());
+            string error = Encoding.UTF8.GetString(((MemoryStream)processor.Error).ToArray());
             return new Response(error, HttpStatusCode.OK, "text/html");
         }
 
@@ -49,10 +49,10 @@ namespace DBTestsite.Controllers
             string text;
             if (!processor.HasError)
             {
-                text = Encoding.Default.GetString(((MemoryStream)processor.Output).GetBuffer()).Replace("{header}", new HeadingRenderer().GetHeading()).Replace("{menu}", ReadFile(GetResourcePath("menu.html")));
+                text = Encoding.UTF8.GetString(((MemoryStream)processor.Output).ToArray()).Replace("{header}", new HeadingRenderer().GetHeading()).Replace("{menu}", ReadFile(GetResourcePath("menu.html")));
                 return new Response(text, HttpStatusCode.OK, "text/html");
             }
-            string error = Encoding.Default.GetString(((MemoryStream)processor.Error).GetBuffer());
+            string error = Encoding.UTF8.GetString(((MemoryStream)processor.Error).ToArray());
             return new Response(error, HttpStatusCode.OK, "text/html");
         }
 
@@ -64,10 +64,10 @@ namespace DBTestsite.Controllers
             string text;
             if (!processor.HasError)
             {
-                text = Encoding.Default.GetString(((MemoryStream)processor.Output).GetBuffer()).Replace("{header}", new HeadingRenderer().GetHeading()).Replace("{menu}", ReadFile(GetResourcePath("menu.html")));
+                text = Encoding.UTF8.GetString(((MemoryStream)processor.Output).ToArray()).Replace("{header}", new HeadingRenderer().GetHeading()).Replace("{menu}", ReadFile(GetResourcePath("menu.html")));
                 return new Response(text, HttpStatusCode.OK, "text/html");
             }
-            string error = Encoding.Default.GetString(((MemoryStream)processor.Error).GetBuffer());
+            string error = Encoding.UTF8.GetString(((MemoryStream)processor.Error).ToArray());
             return new Response(error, HttpStatusCode.OK, "text/html");
         }
 
