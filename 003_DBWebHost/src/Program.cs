@@ -144,10 +144,10 @@ namespace DBWebHost
             try
             { 
                 Console.WriteLine("Opening host to {0}", nonsecureuri.AbsoluteUri);
-                host.Open();
-                // Runs only after Open succeeds, so every endpoint in the description is one the
-                // host accepted.
+                // Runs before Open, which needs the URL permissions to listen without
+                // administrator rights.
                 ApplyPermissions(host);
+                host.Open();
 
                 // Blocks until Enter is pressed, and the service keeps running meanwhile.
                 Console.ReadLine();

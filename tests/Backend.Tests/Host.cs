@@ -39,6 +39,21 @@ namespace Backend.Tests
             {
             }
             Assert.NotNull(line);
+            // The permissions are applied before the host opens, so wait until it answers.
+            for (int i = 0; i < 50; i++)
+            {
+                try
+                {
+                    using (new System.Net.Sockets.TcpClient(Dns.GetHostName(), port))
+                    {
+                        return;
+                    }
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                    System.Threading.Thread.Sleep(200);
+                }
+            }
         }
 
         public string Directory { get; private set; }
