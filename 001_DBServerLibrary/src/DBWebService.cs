@@ -160,11 +160,12 @@ namespace DBServerLibrary
                 errorController.Initialize(404, error);
             }
             context.OutgoingResponse.ContentType = "text/html";
-            context.OutgoingResponse.StatusCode = errorController.Error.Status;
+            var page = errorController.Error;
+            context.OutgoingResponse.StatusCode = page.Status;
             // The error stream may already have been written to, so it is rewound before WCF reads
             // it.
-            errorController.Error.Output.Seek(0, SeekOrigin.Begin);
-            return errorController.Error.Output;
+            page.Output.Seek(0, SeekOrigin.Begin);
+            return page.Output;
         }
 
         /// <summary>
@@ -266,9 +267,10 @@ namespace DBServerLibrary
                 errorController.Initialize(404, error);
             }
             context.OutgoingResponse.ContentType = "text/html";
-            context.OutgoingResponse.StatusCode = errorController.Error.Status;
-            errorController.Error.Output.Seek(0, SeekOrigin.Begin);
-            return errorController.Error.Output;
+            var page = errorController.Error;
+            context.OutgoingResponse.StatusCode = page.Status;
+            page.Output.Seek(0, SeekOrigin.Begin);
+            return page.Output;
         }
 
         /// <summary>
@@ -279,9 +281,10 @@ namespace DBServerLibrary
             string error = "";
             var context = WebOperationContext.Current;
             IErrorController errorController = new ErrorController(404, error);
-            string response = errorController.Error.ToString();
+            var page = errorController.Error;
+            string response = page.ToString();
             context.OutgoingResponse.ContentType = "text/html";
-            context.OutgoingResponse.StatusCode = errorController.Error.Status;
+            context.OutgoingResponse.StatusCode = page.Status;
             return new MemoryStream(Encoding.UTF8.GetBytes(response));
         }
 
@@ -290,9 +293,10 @@ namespace DBServerLibrary
             string error = "";
             var context = WebOperationContext.Current;
             IErrorController errorController = new ErrorController(404, error);
-            string response = errorController.Error.ToString();
+            var page = errorController.Error;
+            string response = page.ToString();
             context.OutgoingResponse.ContentType = "text/html";
-            context.OutgoingResponse.StatusCode = errorController.Error.Status;
+            context.OutgoingResponse.StatusCode = page.Status;
             return new MemoryStream(Encoding.UTF8.GetBytes(response));
         }
     }

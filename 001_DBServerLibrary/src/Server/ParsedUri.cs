@@ -82,13 +82,8 @@ namespace DBServerLibrary.Server
                         Controller = site.ResourcesController;
                         resource = true;
                     }
-                    if (Controller == null)
-                    {
-                        Redirect = GetDefaultUriFromModule();
-                        return;
-                    }
                 }
-                else
+                if (Controller == null)
                 {
                     Redirect = GetDefaultUriFromModule();
                     return;
