@@ -55,8 +55,7 @@ namespace DBServerLibrary
             // that key.
             foreach (string key in context.IncomingRequest.Headers.Keys)
             {
-                string row = key.ToString();
-                parsedUri.Query.Add(row, context.IncomingRequest.Headers[row]);
+                parsedUri.Query.Add(key, context.IncomingRequest.Headers[key]);
             }
             try
             {
@@ -74,7 +73,7 @@ namespace DBServerLibrary
                     }
                     // First() throws when no configured site matches the module name; the catch
                     // below turns that into the 404 error page.
-                    var site = Site.Sites.Where<KeyValuePair<string, Site>>(p => p.Key.Equals(parsedUri.ModuleName, StringComparison.InvariantCultureIgnoreCase)).First().Value;
+                    var site = Site.Sites.Where(p => p.Key.Equals(parsedUri.ModuleName, StringComparison.InvariantCultureIgnoreCase)).First().Value;
                     errorController = site.ErrorController;
                     var controller = parsedUri.Controller;
                     var operation = parsedUri.Action;
@@ -99,16 +98,15 @@ namespace DBServerLibrary
                             }
                             if (pInfo.ParameterType.Equals(typeof(Request)))
                             {
-                                Request request = new Request(parsedUri.Query); 
-                                args[pInfo.Position] = request;
+                                args[pInfo.Position] = new Request(parsedUri.Query);
                             }
                         }
                     }
-                    var imp = operation.Invoke(controller, args);
+                    var result = operation.Invoke(controller, args);
                     // Only an exact Response result is handled; a subtype, another type or a
                     // status other than 200 or 302 falls through to the 404 page.
-                    if (imp.GetType () == System.Type.GetType("DBServerLibrary.Server.Response") ) {
-                        Response response = (Response)imp;
+                    if (result.GetType() == typeof(Response)) {
+                        Response response = (Response)result;
                         switch (response.Status) {
                             case HttpStatusCode.OK:
                                 context.OutgoingResponse.ContentType = response.ContentType;
@@ -186,14 +184,13 @@ namespace DBServerLibrary
             IErrorController errorController = null;
             foreach (string key in context.IncomingRequest.Headers.Keys)
             {
-                string row = key.ToString();
-                parsedUri.Query.Add(row, context.IncomingRequest.Headers[row]);
+                parsedUri.Query.Add(key, context.IncomingRequest.Headers[key]);
             }
             try
             {
                 if (parsedUri.Valid)
                 {
-                    var site = Site.Sites.Where<KeyValuePair<string, Site>>(p => p.Key.Equals(parsedUri.ModuleName,StringComparison.InvariantCultureIgnoreCase)).First().Value;
+                    var site = Site.Sites.Where(p => p.Key.Equals(parsedUri.ModuleName,StringComparison.InvariantCultureIgnoreCase)).First().Value;
                     errorController = site.ErrorController;
                     var controller = parsedUri.Controller;
                     var operation = parsedUri.Action;
@@ -220,15 +217,14 @@ namespace DBServerLibrary
                             {
                                 // The Request receives the body together with its declared length
                                 // and content type.
-                                Request request = new Request(parsedUri.Query, input, contentLength, contentType);               
-                                args[pInfo.Position] = request;
+                                args[pInfo.Position] = new Request(parsedUri.Query, input, contentLength, contentType);
                             }
                         }                            
                     }
-                    var imp = operation.Invoke(controller, args);
-                    if (imp.GetType() == typeof(Response))
+                    var result = operation.Invoke(controller, args);
+                    if (result.GetType() == typeof(Response))
                     {
-                        Response response = (Response)imp;
+                        Response response = (Response)result;
                         switch (response.Status)
                         {
                             case HttpStatusCode.OK:
@@ -282,10 +278,9 @@ namespace DBServerLibrary
             var context = WebOperationContext.Current;
             IErrorController errorController = new ErrorController(404, error);
             var page = errorController.Error;
-            string response = page.ToString();
             context.OutgoingResponse.ContentType = "text/html";
             context.OutgoingResponse.StatusCode = page.Status;
-            return new MemoryStream(Encoding.UTF8.GetBytes(response));
+            return new MemoryStream(Encoding.UTF8.GetBytes(page.ToString()));
         }
 
         public Stream Delete(String path, Stream input)
@@ -294,10 +289,9 @@ namespace DBServerLibrary
             var context = WebOperationContext.Current;
             IErrorController errorController = new ErrorController(404, error);
             var page = errorController.Error;
-            string response = page.ToString();
             context.OutgoingResponse.ContentType = "text/html";
             context.OutgoingResponse.StatusCode = page.Status;
-            return new MemoryStream(Encoding.UTF8.GetBytes(response));
+            return new MemoryStream(Encoding.UTF8.GetBytes(page.ToString()));
         }
     }
 }
