@@ -56,10 +56,6 @@ namespace DBServerLibrary.Processors {
                             chunks[i].length = positions[i + 1] - (positions[i] + boundary.Length);
                             chunks[i].chunk = data.Skip(chunks[i].begin).Take(chunks[i].length).ToArray();
                         }
-                        {
-                            int last = data.Index(boundary, 50);
-                        }
-
                         foreach (Chunk chunk in chunks) {
                             ParseChunk(chunk);
                         }
@@ -78,10 +74,10 @@ namespace DBServerLibrary.Processors {
             Part part = new Part();
             bool foundFieldValue = false;
 
-            int temp = 0, index = 0, length = 0;
+            int lineEnd = 0, index = 0, length = 0;
             int line = 0;
-            while ((temp = chunk.chunk.Index(eol, index)) >= 0) {
-                int len = temp - index;
+            while ((lineEnd = chunk.chunk.Index(eol, index)) >= 0) {
+                int len = lineEnd - index;
                 if (len > 0) {
                     line = 0;
                     byte[] data = chunk.chunk.Skip(index).Take(len).ToArray();
@@ -111,7 +107,7 @@ namespace DBServerLibrary.Processors {
                         // The body runs from after the blank line to the "\r\n--" that ends the
                         // chunk. The line break before the boundary belongs to the delimiter, not
                         // the data.
-                        index = chunk.chunk.Index(eol2, temp);
+                        index = chunk.chunk.Index(eol2, lineEnd);
                         length = chunk.chunk.Length - end.Length;
                         index += eol2.Length;
                         len = length - index;
@@ -136,8 +132,8 @@ namespace DBServerLibrary.Processors {
                         part.FieldValue += eol;
                     }
                 }
-                temp += eol.Length;
-                index = temp;
+                lineEnd += eol.Length;
+                index = lineEnd;
             }
             parts.Add(part);
         }

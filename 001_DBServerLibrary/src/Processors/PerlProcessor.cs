@@ -21,14 +21,14 @@ namespace DBServerLibrary.Processors {
         string html = "";
 
         public PerlProcessor(string file)  {
-            IErrorController cerr;
+            IErrorController errorController;
             
             {
                 var session = Session.CurrentSession;
                 // Requires a current session with a "site" property; a site that is not registered
                 // gives the library's error controller.
                 var site = Site.Sites.FirstOrDefault(p => p.Key.Equals((string)session.Properties["site"], StringComparison.InvariantCultureIgnoreCase)).Value;
-                cerr = site != null ? site.ErrorController : new ErrorController();
+                errorController = site != null ? site.ErrorController : new ErrorController();
             }
 
             ProcessorElement element = null;
@@ -46,8 +46,7 @@ namespace DBServerLibrary.Processors {
                 Console.WriteLine("PerlProcessor {0}, {1}", e.Filename, e.Message);
                 throw;
             } catch (Exception exe) {
-                var message = exe.Message;
-                Console.WriteLine("PerlProcessor {0}", message);
+                Console.WriteLine("PerlProcessor {0}", exe.Message);
                 throw;
             }
 
@@ -77,8 +76,7 @@ namespace DBServerLibrary.Processors {
                            var position = pos;
                            if ((position = GetShellTag(input, position, out  tag)) > 0) {
                                var command = new Process();
-                               command.StartInfo.FileName = string.Format(element.Path);
-                               var exists = File.Exists(command.StartInfo.FileName);
+                               command.StartInfo.FileName = element.Path;
                                // The script name is quoted so that spaces and leading dashes
                                // cannot be read as interpreter options.
                                command.StartInfo.Arguments = element.Arguments + " " + QuoteScriptArgument(input);
@@ -111,16 +109,16 @@ namespace DBServerLibrary.Processors {
                     output.SetLength(htmlBytes.Length);
                     output.Write(htmlBytes, 0, htmlBytes.Length);
                 } catch (Exception e) {
-					cerr.Initialize(404, string.Format("PerlProcessor {0}", e.Message));
-                    var newhtml = Encoding.UTF8.GetBytes(cerr.Error.ToString());
+					errorController.Initialize(404, string.Format("PerlProcessor {0}", e.Message));
+                    var newhtml = Encoding.UTF8.GetBytes(errorController.Error.ToString());
                     // The page replaces any stderr text already written.
                     error.SetLength(0);
                     error.Write(newhtml, 0, newhtml.Length);
                     HasError = true;
                 }
             } else {
-				cerr.Initialize(404, "Perl is not supported");
-                var newhtml = Encoding.UTF8.GetBytes(cerr.Error.ToString());
+				errorController.Initialize(404, "Perl is not supported");
+                var newhtml = Encoding.UTF8.GetBytes(errorController.Error.ToString());
                 error.SetLength(newhtml.Length);
                 error.Write(newhtml, 0, newhtml.Length);
                 HasError = true;
@@ -148,8 +146,7 @@ namespace DBServerLibrary.Processors {
         private int GetNextExec(string input, int pos, out string exec) {
             int result = -1;
             exec = "";
-            int begin = pos;
-            int cmd = html.IndexOf("#exec", begin);
+            int cmd = html.IndexOf("#exec", pos);
             if (cmd < 0) {
                 return result;
             }
@@ -176,9 +173,8 @@ namespace DBServerLibrary.Processors {
         private int GetShellTag(string input, int pos, out string tag) {
             var result = -1;
             tag = "";
-            var init = pos;
-            var start = html.LastIndexOf("<!--", init);
-            var end = html.IndexOf("-->", init);
+            var start = html.LastIndexOf("<!--", pos);
+            var end = html.IndexOf("-->", pos);
             if (end > -1) {
                 end += "-->".Length;
             }

@@ -21,20 +21,20 @@ namespace DBServerLibrary.Processors
         private MemoryStream output = new System.IO.MemoryStream();
         private MemoryStream error = new System.IO.MemoryStream();
         public PhpProcessor(string file) {
-            var context = Session.CurrentSession;
+            var session = Session.CurrentSession;
             // Needs the "site" property that DBWebService.Get set on the current session; a site
             // that is not registered gives the library's error controller.
-            var site = (from p in Site.Sites where p.Key.Equals((string)context.Properties["site"], StringComparison.InvariantCultureIgnoreCase) select p.Value).FirstOrDefault();
+            var site = (from p in Site.Sites where p.Key.Equals((string)session.Properties["site"], StringComparison.InvariantCultureIgnoreCase) select p.Value).FirstOrDefault();
             IErrorController errorController = site != null ? site.ErrorController : new ErrorController();
-            ProcessorElement rubyElement = null;
+            ProcessorElement phpElement = null;
             try
             {
                 ProcessorsSection processorsSection = ConfigurationManager.GetSection("ProcessorsSection") as ProcessorsSection;
                 if (processorsSection != null)
                 {
-                    rubyElement = processorsSection.ProcessorCollection["php"];
+                    phpElement = processorsSection.ProcessorCollection["php"];
                 }
-                if (rubyElement == null)
+                if (phpElement == null)
                 {
                     throw new System.Exception("A configuration element for php does not exist.");
                 }
@@ -46,13 +46,12 @@ namespace DBServerLibrary.Processors
             }
             catch (Exception E)
             {
-                String error = E.Message;
-                Console.WriteLine("PhpProcessor {0}", error);
+                Console.WriteLine("PhpProcessor {0}", E.Message);
                 throw;
             }
             // Runs only when the configured element is named "php" and its interpreter file
             // exists; otherwise an error page is written instead.
-            if (rubyElement.Name == "php" && FileInfoExtension.Exists(new FileInfo(rubyElement.Path)))
+            if (phpElement.Name == "php" && FileInfoExtension.Exists(new FileInfo(phpElement.Path)))
             {
                 HasError = false;
                 // The script's own folder is the working directory, so relative paths inside it
@@ -61,10 +60,10 @@ namespace DBServerLibrary.Processors
                 try
                 {
                     Process process = new Process();
-                    process.StartInfo.FileName = String.Format(rubyElement.Path);
+                    process.StartInfo.FileName = phpElement.Path;
                     // The file path is quoted so spaces and quotes reach the interpreter as one
                     // argument.
-                    process.StartInfo.Arguments = rubyElement.Arguments + " " + QuoteArgument(file);
+                    process.StartInfo.Arguments = phpElement.Arguments + " " + QuoteArgument(file);
                     process.StartInfo.WorkingDirectory = workingDirectory;
                     process.StartInfo.RedirectStandardOutput = true;
                     process.StartInfo.RedirectStandardError = true;
