@@ -16,8 +16,8 @@ namespace DBServerLibrary.Extensions {
                 var pathlist = Environment.GetEnvironmentVariable("PATH");
                 // PATH entries are separated by ';' on Windows and ':' elsewhere; an unset PATH
                 // makes this throw.
-                var arrayList = pathlist.Split(Path.PathSeparator);
-                var paths = Array.ConvertAll<string, string>(arrayList, p => p.Trim());
+                var folders = pathlist.Split(Path.PathSeparator);
+                var paths = Array.ConvertAll<string, string>(folders, p => p.Trim());
                 foreach (var p in paths) {
                     var newpath = Path.Combine(p, path);
                     if (File.Exists(newpath)) {

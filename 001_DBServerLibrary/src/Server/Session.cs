@@ -13,11 +13,8 @@ namespace DBServerLibrary.Server {
     public class Session {
         public class SessionList {
 
-            /// <summary>
-            /// Ticks per second: a TimeSpan tick is 100 ns, so 300 seconds is 3,000,000,000 ticks.
-            /// </summary>
-            public static long secondFactor = 10000000L;
-            static TimeSpan sessionLength = new TimeSpan((long)DBServerSettings.Default.sessionTimeout * secondFactor);
+            public static long secondFactor = TimeSpan.TicksPerSecond;
+            static TimeSpan sessionLength = new TimeSpan(DBServerSettings.Default.sessionTimeout * secondFactor);
 
             bool quit = false;
             static readonly object listLock = new Object();
@@ -50,14 +47,10 @@ namespace DBServerLibrary.Server {
             }
 
             public SessionList() {
-                try {
-                    list = new List<Session>();
-                    cleanThread = new Thread(Clean);
-                    cleanThread.IsBackground = true;
-                    cleanThread.Start();
-                } catch {
-                    throw;
-                }
+                list = new List<Session>();
+                cleanThread = new Thread(Clean);
+                cleanThread.IsBackground = true;
+                cleanThread.Start();
             }
 
             /// <summary>

@@ -33,19 +33,17 @@ namespace DBServerLibrary.Server
                     FullName = Module.FullName;
                     // Only the first type implementing the interface is used; the library
                     // ErrorController remains the default when none is found.
-                    List<Type> iErrorController = Module.GetTypes().Where(type => type.GetInterfaces().Contains(typeof(IErrorController))).ToList();
-                    if (iErrorController.Count > 0)
+                    List<Type> errorControllerTypes = Module.GetTypes().Where(type => type.GetInterfaces().Contains(typeof(IErrorController))).ToList();
+                    if (errorControllerTypes.Count > 0)
                     {
-                        var first = iErrorController.First();
-                        errorControllerType = first;
+                        errorControllerType = errorControllerTypes.First();
                     }
-                    List<Type> iResourceController = Module.GetTypes().Where(type => type.GetInterfaces().Contains(typeof(IResourceController))).ToList();
-                    if (iResourceController.Count > 0)
+                    List<Type> resourceControllerTypes = Module.GetTypes().Where(type => type.GetInterfaces().Contains(typeof(IResourceController))).ToList();
+                    if (resourceControllerTypes.Count > 0)
                     {
-                        var first = iResourceController.First();
                         // Created once per site and reused for all resource requests; ResourcePath
                         // stays empty without ResourceControllerAttribute.
-                        ResourcesController = (IResourceController)Activator.CreateInstance(first);
+                        ResourcesController = (IResourceController)Activator.CreateInstance(resourceControllerTypes.First());
                         var a = ResourcesController.GetType().GetCustomAttribute(typeof(ResourceControllerAttribute)) as ResourceControllerAttribute;
                         if (a != null)
                         {
