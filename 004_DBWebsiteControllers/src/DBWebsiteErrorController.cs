@@ -40,13 +40,13 @@ namespace DBWebsite.Controllers
 
             ResourceManager localizedError = DBServerLibrary.Error.ResourceManager;
             string key = codeString.ToString();
-            string explination = localizedError.GetString(key);
+            string explanation = localizedError.GetString(key);
 
             string content = ReadFile("Resources\\web_error.html")
                                 .Replace("{header}", new HeadingRenderer().GetHeading())
                                 .Replace("{menu}", ReadFile("Resources\\menu.html"));
 
-            this.error = string.Format(content, code, explination, "");
+            this.error = string.Format(content, code, explanation, "");
         }
         public void Initialize(int code, string reason)
         {
@@ -56,13 +56,13 @@ namespace DBWebsite.Controllers
 
             ResourceManager localizedError = DBServerLibrary.Error.ResourceManager;
             string key = codeString.ToString();
-            string explination = localizedError.GetString(key);
+            string explanation = localizedError.GetString(key);
 
             string content = ReadFile(GetResourcePath("web_error.html"))
                                 .Replace("{header}", new HeadingRenderer().GetHeading())
                                 .Replace("{menu}", ReadFile(GetResourcePath("menu.html")));
 
-            this.error = string.Format(content, code, explination, reason);
+            this.error = string.Format(content, code, explanation, reason);
         }
 
         public Response Error

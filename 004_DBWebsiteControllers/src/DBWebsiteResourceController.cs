@@ -18,14 +18,14 @@ namespace DBWebsite.Controllers
             resource = resource.Replace('/', Path.DirectorySeparatorChar);
 
             string baseDir = Path.GetFullPath(Path.Combine(AssemblyLocation, ResourceLocation));
-            string cwd = Path.GetFullPath(Path.Combine(baseDir, resource));
+            string fullPath = Path.GetFullPath(Path.Combine(baseDir, resource));
 
-            if (IsUnderFolder(cwd, baseDir) && File.Exists(cwd))
+            if (IsUnderFolder(fullPath, baseDir) && File.Exists(fullPath))
             {
-                string content = new ContentType(cwd).Name;
-                FileStream fs = new FileStream(cwd, FileMode.Open, FileAccess.Read);
+                string contentType = new ContentType(fullPath).Name;
+                FileStream fs = new FileStream(fullPath, FileMode.Open, FileAccess.Read);
 
-                return new Response(fs, HttpStatusCode.OK, content);
+                return new Response(fs, HttpStatusCode.OK, contentType);
             }
             else
             {

@@ -88,8 +88,8 @@ namespace DBWebsite.Controllers
         [PathResolution(Path = "perltest", CaseSensitive = false)]
         public Response Perltest(Session session)
         {
-            var phpFile = Path.Combine(AssemblyLocation, GetResourcePath("test.shtml"));
-            var processor = new PerlProcessor(phpFile);
+            var shtmlFile = Path.Combine(AssemblyLocation, GetResourcePath("test.shtml"));
+            var processor = new PerlProcessor(shtmlFile);
 
             if (!processor.HasError)
             {

@@ -18,9 +18,9 @@ namespace DBTestsite.Controllers
         public Response Get(string resource)
         {
             resource = resource.Replace('/', Path.DirectorySeparatorChar);
-            string asm_location = System.IO.Path.GetFullPath(System.IO.Path.Combine(AssemblyLocation, ResourceLocation));
-            resource = System.IO.Path.GetFullPath(System.IO.Path.Combine(asm_location, resource));
-            if (resource.StartsWith(asm_location + Path.DirectorySeparatorChar) && System.IO.File.Exists(resource))
+            string resource_location = System.IO.Path.GetFullPath(System.IO.Path.Combine(AssemblyLocation, ResourceLocation));
+            resource = System.IO.Path.GetFullPath(System.IO.Path.Combine(resource_location, resource));
+            if (resource.StartsWith(resource_location + Path.DirectorySeparatorChar) && System.IO.File.Exists(resource))
             {
                 var ct = new ContentType(resource);
                 string content_type = ct.Name;

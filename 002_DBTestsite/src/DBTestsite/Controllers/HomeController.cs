@@ -19,11 +19,8 @@ namespace DBTestsite.Controllers
         [PathResolutionAttribute(Path = "index", CaseSensitive = false)]
         public Response Index(NameValueCollection query)
         {
-            Session session = Session.CurrentSession;
-            Response response = null;
             var html = ReadFile(GetResourcePath("index.html")).Replace("{header}", new HeadingRenderer().GetHeading()).Replace("{menu}", ReadFile(GetResourcePath("menu.html")));
-            response =  new Response(string.Format(html, ReadFile(GetResourcePath(@"text\lorem.txt")), ReadFile(GetResourcePath(@"text\lorem.txt"))), HttpStatusCode.OK, "text/html");
-            return response;
+            return new Response(string.Format(html, ReadFile(GetResourcePath(@"text\lorem.txt")), ReadFile(GetResourcePath(@"text\lorem.txt"))), HttpStatusCode.OK, "text/html");
         }
 
         [PathResolutionAttribute(Path = "info", CaseSensitive = false)]
