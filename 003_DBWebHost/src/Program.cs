@@ -30,8 +30,7 @@ namespace DBWebHost
 
         static void ApplyPermissions(ServiceHost host)
         {
-            string msg = String.Format("Applying permissions to {0}.", host.Description.ServiceType);
-            Console.WriteLine(msg);
+            Console.WriteLine("Applying permissions to {0}.", host.Description.ServiceType);
             foreach (ServiceEndpoint endpoint in host.Description.Endpoints)
             {
                 if (endpoint.ListenUri.Scheme == Uri.UriSchemeHttp)
@@ -44,10 +43,10 @@ namespace DBWebHost
                 else if (endpoint.ListenUri.Scheme == Uri.UriSchemeHttps)
                 {
                     string eppath = endpoint.Address.Uri.PathAndQuery;
-                    Assembly entryAssy = Assembly.GetExecutingAssembly();
+                    Assembly assembly = Assembly.GetExecutingAssembly();
                     // The same GUID is computed on removal, so both secure calls name the same
                     // application.
-                    string app = entryAssy.GetType().GUID.ToString();
+                    string app = assembly.GetType().GUID.ToString();
                     string certhash = GetThumbprint();
                     ApplySecureHttpServerPermissions(eppath, endpoint.Address.Uri.Port, app, certhash);
                 }
@@ -55,8 +54,7 @@ namespace DBWebHost
         }
         static void RemovePermissions(ServiceHost host)
         {
-            string msg = String.Format("Removing permissions to {0}.", host.Description.ServiceType);
-            Console.WriteLine(msg);
+            Console.WriteLine("Removing permissions to {0}.", host.Description.ServiceType);
             foreach (ServiceEndpoint endpoint in host.Description.Endpoints)
             {
                 if (endpoint.ListenUri.Scheme == Uri.UriSchemeHttp)
@@ -67,8 +65,8 @@ namespace DBWebHost
                 else if (endpoint.ListenUri.Scheme == Uri.UriSchemeHttps)
                 {
                     string eppath = endpoint.Address.Uri.PathAndQuery;
-                    Assembly entryAssy = Assembly.GetExecutingAssembly();
-                    string app = entryAssy.GetType().GUID.ToString();
+                    Assembly assembly = Assembly.GetExecutingAssembly();
+                    string app = assembly.GetType().GUID.ToString();
                     string certhash = GetThumbprint();
                     RemoveSecureHttpServerPermissions(eppath, endpoint.Address.Uri.Port, app, certhash);
                 }
@@ -91,31 +89,28 @@ namespace DBWebHost
         }
         static bool IsValidCertificate()
         {
-            bool valid = false;
             string subjname = DBWebHostSettings.Default.cert;
             X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadOnly);
             X509Certificate2Collection coll = store.Certificates.Find(X509FindType.FindBySubjectName, subjname, false);
             // Uses the same search as GetThumbprint, so the HTTPS endpoint is added exactly when a
             // thumbprint can be found.
-            valid = coll.Count > 0;
-            return valid;
+            return coll.Count > 0;
         }
         static void Main(string[] args)
         {
-            string hostname;
-            hostname = Dns.GetHostName();
+            string hostname = Dns.GetHostName();
             // An empty host name would give an invalid URI, so localhost is used.
             if (hostname.Length == 0)
                 hostname = "localhost";
 
-            bool bvalidcert = IsValidCertificate();
+            bool validCertificate = IsValidCertificate();
 
             int port = DBWebHostSettings.Default.port;
             int secureport = DBWebHostSettings.Default.secureport;
 
             Uri nonsecureuri = new Uri(String.Format(nonSecureTemplate,hostname,port));
-            // Built even without a certificate; it is used only when bvalidcert is true.
+            // Built even without a certificate; it is used only when validCertificate is true.
             Uri secureuri = new Uri(String.Format(secureTemplate, hostname, secureport));
             WebServiceHost host = new WebServiceHost(implementationType);
             WebHttpBinding nonsecureBinding = new WebHttpBinding(WebHttpSecurityMode.None);
@@ -139,7 +134,7 @@ namespace DBWebHost
             }
 
             //if valid cert then add secure service:
-            if(bvalidcert)
+            if(validCertificate)
                 host.AddServiceEndpoint(interfaceType, secureBinding, secureuri);
             try
             { 
